@@ -1,0 +1,76 @@
+using System;
+using Gtk;
+
+namespace DMX2
+{
+
+	/// <summary>
+	/// Modal dialog built entirely in code, centred on its parent and destroyed by its own close
+	/// button.
+	/// </summary>
+	public class About : Gtk.Dialog
+	{
+		private Gtk.Label label1;
+
+		private Gtk.Button buttonOk;
+
+		public About()
+		{
+			this.Build();
+		}
+
+		protected void OnButtonOkClicked(object sender, EventArgs e)
+		{
+			this.Destroy();
+		}
+
+		protected virtual void Build()
+		{
+			// Stetic initialisation has to run before any widget property is set.
+			Stetic.Gui.Initialize(this);
+			this.Name = "DMX2.About";
+			this.WindowPosition = Gtk.WindowPosition.CenterOnParent;
+			this.Modal = true;
+			Gtk.VBox w1 = this.VBox;
+			w1.Name = "dialog1_VBox";
+			w1.BorderWidth = ((uint)(2u));
+			this.label1 = new Gtk.Label();
+			this.label1.Name = "label1";
+			this.label1.LabelProp = "Loupiottes\n\nLogiciel  de contrôle DMX 512\n\nCopyright (C) Alain Dupuis\t\t2012-2014\nCopyright (C) Bernard Martin\t\t2012-2014\nhttp://www.projet-lumiere.example\nLicence : GPL V2";
+			w1.Add(this.label1);
+			Gtk.Box.BoxChild w2 = ((Gtk.Box.BoxChild)(w1[this.label1]));
+			w2.Position = 0;
+			w2.Expand = false;
+			w2.Fill = false;
+			Gtk.HButtonBox w3 = this.ActionArea;
+			w3.Name = "dialog1_ActionArea";
+			w3.Spacing = 10;
+			w3.BorderWidth = ((uint)(5u));
+			w3.LayoutStyle = Gtk.ButtonBoxStyle.End;
+			this.buttonOk = new Gtk.Button();
+			this.buttonOk.CanDefault = true;
+			this.buttonOk.CanFocus = true;
+			this.buttonOk.Name = "buttonOk";
+			this.buttonOk.UseStock = true;
+			this.buttonOk.UseUnderline = true;
+			this.buttonOk.Label = "gtk-close";
+			// Response id -7 is GTK's Close response, so the button also acts as the dialog's
+			// close action.
+			this.AddActionWidget(this.buttonOk, -7);
+			Gtk.ButtonBox.ButtonBoxChild w4 = ((Gtk.ButtonBox.ButtonBoxChild)(w3[this.buttonOk]));
+			w4.Expand = false;
+			w4.Fill = false;
+			if ((this.Child != null))
+			{
+				// Children are shown here, while the dialog itself is shown only at the end of
+				// Build.
+				this.Child.ShowAll();
+			}
+			this.DefaultWidth = 400;
+			this.DefaultHeight = 300;
+			this.Show();
+			// The handler is attached last, after the dialog is already visible.
+			this.buttonOk.Clicked += new System.EventHandler(this.OnButtonOkClicked);
+		}
+	}
+}
