@@ -505,6 +505,8 @@ namespace DMX2 {
 			if (this.conduiteFile == null) {
 				return false;
 			}
+			// FileInfo garde l'etat lu a sa creation : sans Refresh, un fichier ecrit depuis n'aurait pas de copie.
+			this.conduiteFile.Refresh ();
 			if (this.conduiteFile.Exists) {
 				// Before overwriting, the previous file is copied to a backup named after its own
 				// last write time, e.g. show.dmx2.20240102-1530.bak; a second save within the same
@@ -647,6 +649,8 @@ namespace DMX2 {
 		private void Update (object sender, System.EventArgs e) {
 			this.lblInfo.Text = Info.GetInfo ();
 			if (Conduite.Courante == null) {
+				// Sans ce reset, une mise a jour arrivee apres la fermeture bloquerait toutes les suivantes.
+				this.updScheduled = false;
 				return;
 			}
 			foreach (Widget w in this.seqCtn.Children) {
