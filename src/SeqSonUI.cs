@@ -271,7 +271,7 @@ namespace  DMX2 {
 			int sel = this.IndexSelection();
 
 						
-			foreach(string str in filedialog.Filenames) {
+			foreach(string str in Filenames(filedialog)) {
 				// AddFile's return value is fed back in, so each chosen file lands after the one
 				// before it and the picked order is kept. For example, with row 2 selected, files
 				// A and B are inserted at 3 and 4.
@@ -283,6 +283,21 @@ namespace  DMX2 {
 			filedialog.Destroy();						
 			// Only the list is rebuilt. The cursor is not moved back to the current file.
 			this.UpdListFiles();
+		}
+		
+		// FileChooser.Filenames of Debian's gtk-sharp2 frees the list twice and crashes the
+		// program at the next collection; the list is read here instead.
+		[System.Runtime.InteropServices.DllImport("libgtk-x11-2.0.so.0")]
+		static extern IntPtr gtk_file_chooser_get_filenames(IntPtr chooser);
+		[System.Runtime.InteropServices.DllImport("libglib-2.0.so.0")]
+		static extern void g_slist_free(IntPtr list);
+		static System.Collections.Generic.List<string> Filenames(FileChooserDialog dlg) {
+			var noms = new System.Collections.Generic.List<string>();
+			IntPtr l = gtk_file_chooser_get_filenames(dlg.Handle);
+			for (IntPtr n = l; n != IntPtr.Zero; n = System.Runtime.InteropServices.Marshal.ReadIntPtr(n, IntPtr.Size))
+				noms.Add(GLib.Marshaller.FilenamePtrToStringGFree(System.Runtime.InteropServices.Marshal.ReadIntPtr(n)));
+			g_slist_free(l);
+			return noms;
 		}
 		
 		/// <summary>

@@ -236,7 +236,7 @@ namespace DMX2
 					}
 				}
 				if (player.FinAtteinte () && index >= 0)
-					;
+					Stop ();
 			} finally {
 				Monitor.Exit (this);
 			}
@@ -310,7 +310,7 @@ namespace DMX2
 			parent.AppendChild (seq);
 			seq.SetAttribute ("id", ID.ToString ());
 			seq.SetAttribute ("name", Name);
-			seq.SetAttribute ("volumex", volume.ToString ());
+			seq.SetAttribute ("volume", volume.ToString ());
 
 			XmlElement el;
 			foreach (string file in files) {
