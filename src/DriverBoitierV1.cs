@@ -158,7 +158,7 @@ namespace DMX2
 		void EnvoiTrame()
 		{
 			if(patch != null)
-				patch.CalculUnivers(outputbuffer, 3, 255);
+				patch.CalculUnivers(outputbuffer, 2, 256);
 			if(!serial.IsOpen)
 			{
 				etat = etatAutomate.Erreur;

@@ -45,7 +45,7 @@ namespace DMX2
 				lsCbUnivers.AppendValues(u);
 				if(u==drv.patch1)
 					cur1=cpt;
-				if(u==drv.patch1)
+				if(u==drv.patch2)
 					cur2=cpt;
 				cpt++;
 			}

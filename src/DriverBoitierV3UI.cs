@@ -92,14 +92,17 @@ namespace DMX2
 		}
 
 		/// <summary>
-		/// Adds one "label : control" row to the table.
+		/// Puts a "label :" and its control in the given row, in the left or right pair of columns
+		/// (the panel must fit the driver frame's 200 pixels).
 		/// </summary>
-		void Ligne (uint row, string texte, Widget w)
+		void Place (uint col, uint row, string texte, Widget w)
 		{
-			Label l = new Label (texte);
-			l.Xalign = 0f;
-			table1.Attach (l, 0, 1, row, row + 1, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
-			table1.Attach (w, 1, 2, row, row + 1, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+			if (texte != null) {
+				Label l = new Label (texte);
+				l.Xalign = 0f;
+				table1.Attach (l, col, col + 1, row, row + 1, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+			}
+			table1.Attach (w, col + 1, col + 2, row, row + 1, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
 		}
 
 		protected virtual void Build ()
@@ -121,61 +124,51 @@ namespace DMX2
 			bcLabel1.Expand = false;
 			bcLabel1.Fill = false;
 
-			table1 = new Table (8, 2, false);
+			table1 = new Table (4, 4, false);
 			table1.Name = "table1";
-			table1.RowSpacing = 6;
+			table1.RowSpacing = 4;
 			table1.ColumnSpacing = 6;
 
 			cbUnivers = new ComboBox ();
 			cbUnivers.Name = "cbUnivers";
-			Ligne (0, "Univers DMX :", cbUnivers);
-			// Break and Mab go to the box as one byte each; the circuit count as pairs.
-			spinBreak = new SpinButton (0, 255, 1);
-			spinBreak.Name = "spinBreak";
-			Ligne (1, "Break :", spinBreak);
-			spinMab = new SpinButton (0, 255, 1);
-			spinMab.Name = "spinMab";
-			Ligne (2, "Mab :", spinMab);
-			spinCircuits = new SpinButton (2, 512, 2);
-			spinCircuits.Name = "spinCircuits";
-			Ligne (3, "Nb circuits :", spinCircuits);
-			spinDmxInterval = new SpinButton (0, 255, 1);
-			spinDmxInterval.Name = "spinDmxInterval";
-			Ligne (4, "Intervalle DMX :", spinDmxInterval);
-			spinUsbRefresh = new SpinButton (1, 1000, 1);
-			spinUsbRefresh.Name = "spinUsbRefresh";
-			Ligne (5, "Rafraichissement USB (ms) :", spinUsbRefresh);
-			chkMerge = new CheckButton ("Merge");
-			chkMerge.Name = "chkMerge";
-			Ligne (6, "Entrée DMX :", chkMerge);
-			chkSync = new CheckButton ("Sync");
-			chkSync.Name = "chkSync";
-			Ligne (7, "Synchronisation :", chkSync);
-
-			vbox2.Add (table1);
-			Box.BoxChild bcTable = (Box.BoxChild)vbox2 [table1];
-			bcTable.Position = 1;
-
+			Place (0, 0, "Univers DMX :", cbUnivers);
 			hbox1 = new HBox ();
 			hbox1.Name = "hbox1";
 			hbox1.Spacing = 6;
+			chkMerge = new CheckButton ("Merge");
+			chkMerge.Name = "chkMerge";
+			hbox1.PackStart (chkMerge, false, false, 0);
+			chkSync = new CheckButton ("Sync");
+			chkSync.Name = "chkSync";
+			hbox1.PackStart (chkSync, false, false, 0);
+			Place (2, 0, null, hbox1);
+			// Break and Mab go to the box as one byte each, the circuit count as pairs.
+			spinBreak = new SpinButton (0, 255, 1);
+			spinBreak.Name = "spinBreak";
+			Place (0, 1, "Break :", spinBreak);
+			spinMab = new SpinButton (0, 255, 1);
+			spinMab.Name = "spinMab";
+			Place (2, 1, "Mab :", spinMab);
+			spinCircuits = new SpinButton (2, 512, 2);
+			spinCircuits.Name = "spinCircuits";
+			Place (0, 2, "Circuits :", spinCircuits);
+			spinDmxInterval = new SpinButton (0, 255, 1);
+			spinDmxInterval.Name = "spinDmxInterval";
+			Place (2, 2, "Intervalle :", spinDmxInterval);
+			spinUsbRefresh = new SpinButton (1, 1000, 1);
+			spinUsbRefresh.Name = "spinUsbRefresh";
+			Place (0, 3, "USB (ms) :", spinUsbRefresh);
 
 			btnReInit = new Button ();
 			btnReInit.CanFocus = true;
 			btnReInit.Name = "btnReInit";
 			btnReInit.UseUnderline = true;
-			btnReInit.Label = "Réinitialiser le boitier";
-			hbox1.Add (btnReInit);
-			Box.BoxChild bcReInit = (Box.BoxChild)hbox1 [btnReInit];
-			bcReInit.Position = 0;
-			bcReInit.Expand = false;
-			bcReInit.Fill = false;
+			btnReInit.Label = "Réinitialiser";
+			Place (2, 3, null, btnReInit);
 
-			vbox2.Add (hbox1);
-			Box.BoxChild bcHbox = (Box.BoxChild)vbox2 [hbox1];
-			bcHbox.Position = 2;
-			bcHbox.Expand = false;
-			bcHbox.Fill = false;
+			vbox2.Add (table1);
+			Box.BoxChild bcTable = (Box.BoxChild)vbox2 [table1];
+			bcTable.Position = 1;
 
 			this.Add (vbox2);
 			if (this.Child != null) {

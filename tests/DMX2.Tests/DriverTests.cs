@@ -162,12 +162,15 @@ namespace DMX2.Tests
 			}
 		}
 
+		/// <summary>
+		/// Saves the driver and leaves it to the show to dispose.
+		/// </summary>
 		static XmlElement Sauve (DriverDMX d)
 		{
 			XmlDocument doc = new XmlDocument ();
 			doc.AppendChild (doc.CreateElement ("Drivers"));
 			d.Save (doc.DocumentElement);
-			d.Dispose ();
+			Conduite.Courante.DriversAdd (d);
 			return (XmlElement)doc.DocumentElement.FirstChild;
 		}
 
@@ -200,17 +203,17 @@ namespace DMX2.Tests
 			v3.Break = 77; v3.Mab = 12; v3.NbCircuits = 128; v3.Merge = true; v3.Sync = false;
 			v3.DmxInterval = 9; v3.UsbRefresh = 33;
 
+			XmlElement e3 = Sauve (v3);
 			DriverBoitierV1 l1 = (DriverBoitierV1)DriverDMX.Load (conduite, Sauve (v1));
 			DriverBoitierV2 l2 = (DriverBoitierV2)DriverDMX.Load (conduite, Sauve (v2));
-			DriverBoitierV3 l3 = (DriverBoitierV3)DriverDMX.Load (conduite, Sauve (v3));
-			conduite.DriversAdd (l1);
-			conduite.DriversAdd (l2);
-			conduite.DriversAdd (l3);
+			DriverBoitierV3 l3 = (DriverBoitierV3)DriverDMX.Load (conduite, e3);
+			foreach (DriverDMX d in new DriverDMX[] { l1, l2, l3 })
+				conduite.DriversAdd (d);
+			Assert.Equal ("/dev/null", e3.GetAttribute ("portname"));
 			Assert.Equal (new object[] { "b1", u2, "b2", conduite.Patches [0], u2, "b3", u2 },
 				new object[] { l1.ID, l1.patch, l2.ID, l2.patch1, l2.patch2, l3.ID, l3.patch1 });
 			Assert.Equal (new object[] { 77, 12, 128, true, false, (byte)9, 33 },
 				new object[] { l3.Break, l3.Mab, l3.NbCircuits, l3.Merge, l3.Sync, l3.DmxInterval, l3.UsbRefresh });
-			Assert.Equal ("/dev/null", Sauve (l3).GetAttribute ("portname"));
 		}
 
 		static T Trouve<T> (Widget w, string nom) where T : Widget
