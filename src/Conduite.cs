@@ -180,10 +180,7 @@ namespace DMX2
 
 		public void BindMaster (string eventId)
 		{
-			if (eventId.Length == 0)
-				eventManager.Unbind (masterEventTarget);
-			else
-				eventManager.Bind (eventId, masterEventTarget);
+			eventManager.BindOrUnbind (eventId, masterEventTarget);
 		}
 
 		public DriverDMX GetDriverByID (string id)

@@ -338,37 +338,19 @@ namespace DMX2
 		actionEventTargetEx masterEventTarget;
 		public void BindMasterEvent (string eventId)
 		{
-			if (eventId.Length == 0) {
-				// unbind
-				Conduite.Courante.EventManager.Unbind (masterEventTarget);
-				return;
-			}
-			
-			Conduite.Courante.EventManager.Bind (eventId, masterEventTarget);
+			Conduite.Courante.EventManager.BindOrUnbind (eventId, masterEventTarget);
 		}
 		
 		actionEventTarget goNextEventTarget;
 		public void BindEffetSuivantEvent (string eventId)
 		{
-			if (eventId.Length == 0) {
-				// unbind
-				Conduite.Courante.EventManager.Unbind (goNextEventTarget);
-				return;
-			}
-			
-			Conduite.Courante.EventManager.Bind (eventId, goNextEventTarget);
+			Conduite.Courante.EventManager.BindOrUnbind (eventId, goNextEventTarget);
 		}
 		
 		actionEventTarget goBackEventTarget;
 		public void BindEffetPrecedentEvent (string eventId)
 		{
-			if (eventId.Length == 0) {
-				// unbind
-				Conduite.Courante.EventManager.Unbind (goBackEventTarget);
-				return;
-			}
-			
-			Conduite.Courante.EventManager.Bind (eventId, goBackEventTarget);
+			Conduite.Courante.EventManager.BindOrUnbind (eventId, goBackEventTarget);
 		}
 		
 		public override void Save (XmlElement parent)

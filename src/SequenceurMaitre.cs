@@ -180,20 +180,12 @@ namespace DMX2
 
 		public void BindEffetSuivant (string eventId)
 		{
-			Bind (eventId, goNextEventTarget);
+			Conduite.Courante.EventManager.BindOrUnbind (eventId, goNextEventTarget);
 		}
 
 		public void BindEffetPrecedent (string eventId)
 		{
-			Bind (eventId, goBackEventTarget);
-		}
-
-		static void Bind (string eventId, IEventTarget target)
-		{
-			if (eventId.Length == 0)
-				Conduite.Courante.EventManager.Unbind (target);
-			else
-				Conduite.Courante.EventManager.Bind (eventId, target);
+			Conduite.Courante.EventManager.BindOrUnbind (eventId, goBackEventTarget);
 		}
 
 		public void Save (XmlElement parent)

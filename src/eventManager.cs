@@ -166,6 +166,15 @@ namespace DMX2
             return false;
         }
 
+        //Bind, or drop all bindings of this target when eventId is empty (the menus' "Aucun")
+        public void BindOrUnbind(string eventId, IEventTarget target)
+        {
+            if (eventId.Length == 0)
+                Unbind(target);
+            else
+                Bind(eventId, target);
+        }
+
         //Drop all binding using this target
         public void Unbind(IEventTarget target)
         {
