@@ -736,8 +736,8 @@ namespace DMX2
 			// Each setter raises paramFlag, so the loaded values are sent to the box once it
 			// connects.
 			driver.NbCircuits = int.Parse(XmlHelpers.TryGetAttribute(el, "circuits", "512"));
-			driver.Mab = int.Parse(XmlHelpers.TryGetAttribute(el, "mab", "150"));
-			driver.Break = int.Parse(XmlHelpers.TryGetAttribute(el, "brk", "50"));
+			driver.Mab = int.Parse(XmlHelpers.TryGetAttribute(el, "mab", "50"));
+			driver.Break = int.Parse(XmlHelpers.TryGetAttribute(el, "brk", "150"));
 			driver.Merge = bool.Parse(XmlHelpers.TryGetAttribute(el, "merge1", "True"));
 			driver.Sync = bool.Parse(XmlHelpers.TryGetAttribute(el, "sync", "True"));
 			driver.DmxInterval = byte.Parse(XmlHelpers.TryGetAttribute(el, "dmxinterval", "22"));
