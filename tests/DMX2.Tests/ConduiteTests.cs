@@ -120,8 +120,7 @@ namespace DMX2.Tests
 			Assert.True (sm.EffetChange ());
 			Assert.False (sm.EffetChange ());
 			// la ligne 1 a une duree : la ligne 2 part toute seule
-			Assert.True (Outils.Attendre (() => sm.IndexLigneEnCours == 1));
-			Assert.Equal (0, s.IndexEffetCourrant);
+			Assert.True (Outils.Attendre (() => sm.IndexLigneEnCours == 1 && s.IndexEffetCourrant == 0));
 			Assert.Equal (2, sm.IndexLigneaSuivre);
 			sm.Lignes [0].Duree = TimeSpan.Zero;
 			sm.EffetPrecedent ();

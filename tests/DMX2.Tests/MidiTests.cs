@@ -130,8 +130,7 @@ namespace DMX2.Tests
 			conduite.Midi.Maxpage = 3;
 			List<EventData> p3 = Ecoute ("MIDI-P3-C1-CC1");
 			Ecrit ("pgm 1 2");
-			Assert.True (Outils.Attendre (() => conduite.Midi.CurrentPage == 3));
-			Assert.Equal ("Page Midi 3", Info.GetInfo ());
+			Assert.True (Outils.Attendre (() => conduite.Midi.CurrentPage == 3 && Info.GetInfo () == "Page Midi 3"));
 			Ecrit ("pgm 1 3");
 			Ecrit ("cc 1 1 0");
 			Assert.True (Recu (p3, 0, 0));

@@ -14,6 +14,16 @@ namespace DMX2.Tests
 		readonly Conduite conduite;
 		readonly SequenceurSon seq;
 
+		[System.Runtime.InteropServices.DllImport ("libc")]
+		static extern int setenv (string name, string value, int overwrite);
+
+		static SequenceurSonTests ()
+		{
+			// Pas de carte son ici : le client Jack de GStreamer, essaye par autoaudiosink, fait
+			// parfois echouer le passage en pause. Lu par gst_init.
+			setenv ("GST_PLUGIN_FEATURE_RANK", "jackaudiosink:NONE,pulsesink:NONE,osssink:NONE,oss4sink:NONE", 1);
+		}
+
 		public SequenceurSonTests ()
 		{
 			dir = Path.Combine (Path.GetTempPath (), "seqson" + Guid.NewGuid ().ToString ("N"));
