@@ -38,31 +38,26 @@ namespace DMX2
 		/// </summary>
 		private void ConstruitCBUnivers()
 		{
-			int cur1=0, cur2=0;
-			int cpt=0;
 			foreach (UniversDMX u in Conduite.Courante.Patches)
-			{
 				lsCbUnivers.AppendValues(u);
-				if(u==drv.patch1)
-					cur1=cpt;
-				if(u==drv.patch2)
-					cur2=cpt;
-				cpt++;
-			}
-			PrepareCombo(cbUnivers1, cur1);
-			PrepareCombo(cbUnivers2, cur2);
+			PrepareCombo(cbUnivers1, lsCbUnivers, drv.patch1);
+			PrepareCombo(cbUnivers2, lsCbUnivers, drv.patch2);
 		}
 
-		private void PrepareCombo(ComboBox cb, int cur)
+		/// <summary>
+		/// Shows the universes of the list in the combo and selects cur (the first one when cur
+		/// is not in Conduite.Courante.Patches). The V3 panel uses it too.
+		/// </summary>
+		internal static void PrepareCombo(ComboBox cb, ListStore ls, UniversDMX cur)
 		{
-			cb.Model=lsCbUnivers;
+			cb.Model=ls;
 			CellRendererText cell = new CellRendererText();
 			cb.PackStart(cell,false);
 			cb.SetCellDataFunc(cell,new CellLayoutDataFunc(RenderUniversName));
-			cb.Active=cur;
+			cb.Active=Math.Max(0, Conduite.Courante.Patches.IndexOf(cur));
 		}
 
-		private void RenderUniversName(Gtk.CellLayout cell_layout, Gtk.CellRenderer cell,Gtk.TreeModel tree_model, Gtk.TreeIter iter)
+		static void RenderUniversName(Gtk.CellLayout cell_layout, Gtk.CellRenderer cell,Gtk.TreeModel tree_model, Gtk.TreeIter iter)
 		{
 			UniversDMX u = tree_model.GetValue (iter,0) as UniversDMX;
 			if (u!=null)

@@ -54,32 +54,9 @@ namespace DMX2
 
 		private void ConstruitCBUnivers()
 		{
-			cbUnivers.Model=lsCbUnivers;
-			CellRendererText cell = new CellRendererText();
-			cbUnivers.PackStart(cell,false);
-			cbUnivers.SetCellDataFunc(cell,new CellLayoutDataFunc(RenderUniversName));
-
-			int curInt=0;
-			int cpt=0;
 			foreach (UniversDMX u in Conduite.Courante.Patches)
-			{
 				lsCbUnivers.AppendValues(u);
-				if(u==drv.patch1)
-				{
-					curInt=cpt;
-				}
-				cpt++;
-			}
-			cbUnivers.Active=curInt;
-		}
-
-		private void RenderUniversName(Gtk.CellLayout cell_layout, Gtk.CellRenderer cell,Gtk.TreeModel tree_model, Gtk.TreeIter iter)
-		{
-			UniversDMX u = tree_model.GetValue (iter,0) as UniversDMX;
-			if (u!=null)
-			{
-				(cell as Gtk.CellRendererText).Text  = u.Nom;
-			}
+			DriverBoitierV2UI.PrepareCombo(cbUnivers, lsCbUnivers, drv.patch1);
 		}
 
 		protected void OnCbUniversChanged (object sender, EventArgs e)
