@@ -98,13 +98,20 @@ namespace DMX2
 			g_free (uri);
 			SetProperty (playbin, "uri", G_TYPE_STRING, v => g_value_set_string (v, suri));
 			Pause ();
-			AttenteEtat ();
+			// Le passage en pause echoue parfois sans message d'erreur (vu sur une machine sans
+			// carte son); un second essai depuis NULL reussit.
+			if (!AttenteEtat ()) {
+				gst_element_set_state (playbin, GST_STATE_NULL);
+				Pause ();
+				AttenteEtat ();
+			}
 		}
 
-		void AttenteEtat ()
+		/// <summary>Faux si le dernier changement d'etat a echoue (GST_STATE_CHANGE_FAILURE).</summary>
+		bool AttenteEtat ()
 		{
 			int state, pending;
-			gst_element_get_state (playbin, out state, out pending, 2000000000UL);
+			return gst_element_get_state (playbin, out state, out pending, 2000000000UL) != 0;
 		}
 
 		public void Decharge ()
