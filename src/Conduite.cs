@@ -303,6 +303,9 @@ namespace DMX2
 			running = false;
 			if (loopthread != null && loopthread != Thread.CurrentThread)
 				loopthread.Join ();
+			foreach (Sequenceur s in sequenceurs)
+				if (s is SequenceurSon)
+					((SequenceurSon)s).Stop ();
 			lock (drivers) {
 				foreach (DriverDMX d in drivers)
 					d.Dispose ();

@@ -264,6 +264,7 @@ namespace DMX2
 				if(value)
 					flags|=0x02;
 				sync=value;
+				paramFlag = true;
 			}
 		}
 

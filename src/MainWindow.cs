@@ -562,7 +562,8 @@ namespace DMX2 {
 				// so an immediate close may still prompt if Save produces different XML.
 				this.lastSaveHash = xmldoc.InnerXml.GetHashCode ();
 			} catch (Exception) {
-				Conduite.Courante.Dispose ();
+				if (Conduite.Courante != null)
+					Conduite.Courante.Dispose ();
 				return;
 			}
 			// Sequencer panels are added only after a successful load; on failure the method

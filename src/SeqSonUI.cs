@@ -324,6 +324,11 @@ namespace  DMX2 {
 			this.UpdListFiles();	
 		}
 		
+		protected void OnCloseAction1Activated (object sender, System.EventArgs e)
+		{
+			this.Destroy ();
+		}
+
 		/// <summary>
 		/// QueueDraw redraws the "-&gt;" marker on the new current row before the cursor follows
 		/// it. The same order is used in OnBtnPrevClicked.
@@ -817,6 +822,7 @@ namespace  DMX2 {
 			// The widget starts hidden. The handlers are wired after the widget tree is complete,
 			// so no event fires during construction.
 			this.Hide ();
+			this.closeAction1.Activated += new global::System.EventHandler (this.OnCloseAction1Activated);
 			this.actAddFile.Activated += new global::System.EventHandler (this.OnActAddFileActivated);
 			this.actDelFile.Activated += new global::System.EventHandler (this.OnActDelFileActivated);
 			this.btnPlay.Clicked += new global::System.EventHandler (this.OnBtnPlayClicked);

@@ -137,7 +137,7 @@ namespace DMX2
 		}
 
 		/// <summary>
-		/// Vrai une seule fois apres un changement de ligne.
+		/// Vrai une seule fois apres un changement de ligne ou de commandes.
 		/// </summary>
 		public bool EffetChange ()
 		{
@@ -175,6 +175,7 @@ namespace DMX2
 			lock (this) {
 				for (int i = 0; i < cmds.Length && i < lignes.Count; i++)
 					lignes [i] [s] = cmds [i];
+				changeFlag = true;
 			}
 		}
 

@@ -146,8 +146,10 @@ namespace DMX2.Tests
 			sm.SetCommands (s, new[] { "1", "2t5", "3", "4" });
 			s.InsereEffetApres (0, "N", TimeSpan.Zero, TimeSpan.Zero);
 			Assert.Equal (new[] { "1", "3t5", "4", "5" }, sm.GetCommands (s));
+			Assert.True (sm.EffetChange ());
 			s.SupprimeEffet (2);
 			Assert.Equal (new[] { "1", "", "3", "4" }, sm.GetCommands (s));
+			Assert.True (sm.EffetChange ()); // the master list is redrawn with the new numbers
 			s.MonteEffet (3);
 			Assert.Equal (new[] { "1", "", "4", "3" }, sm.GetCommands (s));
 		}
@@ -207,6 +209,9 @@ namespace DMX2.Tests
 			conduite.Dispose ();
 			MainWindow win = new MainWindow ();
 			try {
+				File.WriteAllText (fichier + "~", "pas du XML");
+				win.OpenFile (new FileInfo (fichier + "~"));
+				Assert.Null (Conduite.Courante);
 				win.OpenFile (new FileInfo (fichier));
 				Assert.Equal ("Douche", Conduite.Courante.Circuits [0].Name);
 				GestionCircuits dlg = new GestionCircuits (win);
@@ -219,6 +224,7 @@ namespace DMX2.Tests
 			} finally {
 				win.Destroy ();
 				File.Delete (fichier);
+				File.Delete (fichier + "~");
 			}
 		}
 	}

@@ -216,7 +216,7 @@ namespace DMX2.Tests
 				new object[] { l3.Break, l3.Mab, l3.NbCircuits, l3.Merge, l3.Sync, l3.DmxInterval, l3.UsbRefresh });
 		}
 
-		static T Trouve<T> (Widget w, string nom) where T : Widget
+		internal static T Trouve<T> (Widget w, string nom) where T : Widget
 		{
 			if (w.Name == nom)
 				return (T)w;

@@ -163,7 +163,7 @@ namespace DMX2.Tests
 			Assert.Equal (-1, seq.Index);
 			Assert.StartsWith ("Aucun", seq.State);
 
-			ui.Destroy ();
+			((Gtk.Button)((Gtk.ToolButton)DriverTests.Trouve<Gtk.Toolbar> (ui, "toolbar4").Children [0]).Child).Click ();
 			Assert.NotSame (ui, seq.GetUI ());
 		}
 
@@ -176,15 +176,18 @@ namespace DMX2.Tests
 			seq.Volume = 40;
 
 			XmlDocument doc = conduite.Save ();
+			SequenceurSon s2;
 			using (var c2 = new Conduite (doc)) {
-				var s2 = Assert.IsType<SequenceurSon> (Assert.Single (c2.Sequenceurs));
+				s2 = Assert.IsType<SequenceurSon> (Assert.Single (c2.Sequenceurs));
 				Assert.Equal (seq.ID, s2.ID);
 				Assert.Equal ("Bande son", s2.Name);
 				Assert.Equal (new[] { wavA, wavB }, s2.Files);
 				Assert.Equal (40u, s2.Volume);
 				Assert.Equal (wavA, s2.CurFile);
 				Near (1.0, s2.Duration, 0.05);
+				s2.Play ();
 			}
+			Assert.StartsWith ("Arrêt", s2.State); // closing the show stops its sounds
 		}
 	}
 }
