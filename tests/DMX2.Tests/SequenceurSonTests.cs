@@ -46,8 +46,6 @@ namespace DMX2.Tests
 
 		public void Dispose ()
 		{
-			foreach (Sequenceur s in conduite.Sequenceurs)
-				(s as SequenceurSon)?.Stop ();
 			conduite.Dispose ();
 			Directory.Delete (dir, true);
 		}
