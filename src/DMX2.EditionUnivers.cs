@@ -64,9 +64,8 @@ namespace DMX2
 			label1Child.Expand = false;
 			label1Child.Fill = false;
 
-			// Created as a text combo, but the constructor replaces its model with a store of
-			// UniversDMX and renders names itself.
-			this.cbUnivers = global::Gtk.ComboBox.NewText ();
+			// A plain combo: the constructor gives it a store of UniversDMX and renders names itself.
+			this.cbUnivers = new global::Gtk.ComboBox ();
 			this.cbUnivers.Name = "cbUnivers";
 			this.hbox2.Add (this.cbUnivers);
 			global::Gtk.Box.BoxChild cbUniversChild = ((global::Gtk.Box.BoxChild)(this.hbox2 [this.cbUnivers]));
@@ -243,8 +242,8 @@ namespace DMX2
 			label6Child.Expand = false;
 			label6Child.Fill = false;
 
-			// Its model is replaced in ConstruitCBCircuits with a store of Circuit objects.
-			this.cbCircuit = global::Gtk.ComboBox.NewText ();
+			// A plain combo: ConstruitCBCircuits gives it a store of Circuit objects.
+			this.cbCircuit = new global::Gtk.ComboBox ();
 			this.cbCircuit.Name = "cbCircuit";
 			this.hbox1.Add (this.cbCircuit);
 			global::Gtk.Box.BoxChild cbCircuitChild = ((global::Gtk.Box.BoxChild)(this.hbox1 [this.cbCircuit]));

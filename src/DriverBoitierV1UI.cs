@@ -69,8 +69,8 @@ namespace DMX2
 			}
 			
 			TreeIter iter;
-			lsCbUnivers.GetIterFirst(out iter);
-			cbUnivers.SetActiveIter(iter);
+			if (lsCbUnivers.GetIterFirst(out iter))
+				cbUnivers.SetActiveIter(iter);
 			
 			cbUnivers.Active=curInt;
 		}		
@@ -136,7 +136,7 @@ namespace DMX2
 			table1.RowSpacing = 6;
 			table1.ColumnSpacing = 6;
 			
-			cbUnivers = ComboBox.NewText ();
+			cbUnivers = new ComboBox ();
 			cbUnivers.Name = "cbUnivers";
 			table1.Add (cbUnivers);
 			Table.TableChild tcUnivers = (Table.TableChild)table1 [cbUnivers];

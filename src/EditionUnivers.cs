@@ -41,9 +41,9 @@ namespace DMX2
 			Gtk.TreeIter iter;
 			// Selecting the first universe fires OnCbUniversChanged, connected at the end of
 			// Build, which sets universEdite. With no patches nothing is selected and universEdite
-			// stays null.
-			lsCbUnivers.GetIterFirst(out iter);
-			cbUnivers.SetActiveIter(iter);
+			// stays null, which every handler below allows for.
+			if (lsCbUnivers.GetIterFirst(out iter))
+				cbUnivers.SetActiveIter(iter);
 			this.Destroyed += HandleDestroyed;
 		}
 
@@ -53,7 +53,8 @@ namespace DMX2
 		/// </summary>
 		private void HandleDestroyed (object sender, EventArgs e)
 		{
-			universEdite.AllumageForce=-1;
+			if (universEdite != null)
+				universEdite.AllumageForce=-1;
 		}
 
 		private void RenderUniversName (Gtk.CellLayout cell_layout, Gtk.CellRenderer cell, Gtk.TreeModel tree_model, Gtk.TreeIter iter)
@@ -100,6 +101,9 @@ namespace DMX2
 		{
 			Gtk.TreeIter iter;
 			if (cbUnivers.GetActiveIter(out iter)){
+				// The test light of the universe left is cleared too.
+				if (universEdite != null)
+					universEdite.AllumageForce=-1;
 				universEdite = lsCbUnivers.GetValue(iter,0) as UniversDMX;
 				MajListeDimmer();
 				spinDimmer.Value=1;
@@ -217,7 +221,8 @@ namespace DMX2
 
 		protected void OnSpinDimmerValueChanged (object sender, EventArgs e)
 		{
-			MajDimmerSelectione();
+			if (universEdite != null)
+				MajDimmerSelectione();
 		}
 		/// <summary>
 		/// Copies the selected dimmer's settings into the editing widgets. majencour stays true
@@ -272,6 +277,7 @@ namespace DMX2
 		/// </summary>
 		protected void OnBtPatchDroitClicked (object sender, EventArgs e)
 		{
+			if (universEdite == null) return;
 			int nbcircuits = Math.Min(Conduite.Courante.Circuits.Count,512);
 			for (int i=0;i<nbcircuits;i++)
 			{
@@ -285,8 +291,8 @@ namespace DMX2
 
 		protected void OnCbCircuitChanged (object sender, EventArgs e)
 		{
-			// Ignore changes made by MajDimmerSelectione itself.
-			if (majencour)
+			// Ignore changes made by MajDimmerSelectione itself, and any with no universe.
+			if (majencour || universEdite == null)
 				return;
 			Gtk.TreeIter iter;
 			if (cbCircuit.GetActiveIter(out iter)){
@@ -299,7 +305,7 @@ namespace DMX2
 
 		protected void OnCbFTChanged (object sender, EventArgs e)
 		{
-			if (majencour)
+			if (majencour || universEdite == null)
 				return;
 
 			Gtk.TreeIter iter;
@@ -353,8 +359,8 @@ namespace DMX2
 		{
 			Circuit cct = (Circuit) tree_model.GetValue(iter, 0);
 			List<string> dimmlist = new List<string>();
-			// parcour des dimmers pour voir s'il y est affecté
-			for (int i=0;i< universEdite.Dimmers.Length;i++)
+			// parcour des dimmers pour voir s'il y est affecté (aucun sans univers)
+			for (int i=0;universEdite != null && i< universEdite.Dimmers.Length;i++)
 			{
 				if (universEdite.Dimmers[i].circuitAssocié==cct)
 					dimmlist.Add (string.Format("{0} ",i+1));
@@ -369,6 +375,7 @@ namespace DMX2
 		/// </summary>
 		private void OnDimmerListEdited(object o, Gtk.EditedArgs args)
 		{
+			if (universEdite == null) return;
 			Gtk.TreeIter iter;
 			lsCircuits.GetIter(out iter, new Gtk.TreePath(args.Path));
 			Circuit cct = lsCircuits.GetValue(iter,0) as Circuit;
@@ -400,6 +407,7 @@ namespace DMX2
 		/// </summary>
 		protected void OnBtResetClicked (object sender, EventArgs e)
 		{
+			if (universEdite == null) return;
 			int nbcircuits = 512;
 			for (int i=0;i<nbcircuits;i++)
 			{
@@ -421,14 +429,14 @@ namespace DMX2
 		/// </summary>
 		protected void OnBtAllumeClicked (object sender, EventArgs e)
 		{
-			if (majencour) return;
+			if (majencour || universEdite == null) return;
 			universEdite.AllumageForce=btAllume.Active ? currDimm : -1;
 			universEdite.AllumageForceVal=255;
 		}
 
 		protected void OnTxtParam1Changed (object sender, EventArgs e)
 		{
-			if (majencour) return;
+			if (majencour || universEdite == null) return;
 			float pp;
 			// Text that does not parse as a float is ignored, so a partly typed value leaves the
 			// last valid one in place.
@@ -440,7 +448,7 @@ namespace DMX2
 
 		protected void OnTxtParam2Changed (object sender, EventArgs e)
 		{
-			if (majencour) return;
+			if (majencour || universEdite == null) return;
 			float pp;
 			if (float.TryParse(txtParam2.Text,out pp)){
 				universEdite.Dimmers[currDimm].param2=pp;

@@ -438,7 +438,8 @@ namespace DMX2 {
 				dlg.VBox.ShowAll ();
 
 				ResponseType response = (ResponseType)dlg.Run ();
-				if (response == ResponseType.Cancel) {
+				// Escape or closing the dialog's window cancels too.
+				if (response == ResponseType.Cancel || response == ResponseType.DeleteEvent) {
 					dlg.Destroy ();
 					return false;
 				} else if (response == ResponseType.Apply) {
@@ -470,9 +471,11 @@ namespace DMX2 {
 			dlg.SetCurrentFolder (this.CurFolder);
 
 			bool goodName = false;
-			// Loops until the user picks a new name, agrees to overwrite, or cancels.
+			FileInfo file = null;
+			// Loops until the user picks a new name, agrees to overwrite, or cancels (Escape or
+			// closing the window included).
 			while (!goodName) {
-				if (dlg.Run () == (int)ResponseType.Cancel) {
+				if (dlg.Run () != (int)ResponseType.Accept) {
 					dlg.Destroy ();
 					return false;
 				}
@@ -482,10 +485,10 @@ namespace DMX2 {
 				if (!s.EndsWith (".dmx2")) {
 					s += ".dmx2";
 				}
-				// conduiteFile is assigned even when the user later answers No or cancels, so a
-				// cancelled Save As can leave it pointing at the last name tried.
-				this.conduiteFile = new FileInfo (s);
-				if (this.conduiteFile.Exists) {
+				// conduiteFile takes the name only once it is accepted, so a cancelled Save As
+				// leaves it as it was.
+				file = new FileInfo (s);
+				if (file.Exists) {
 					MessageDialog msgDlg = new MessageDialog (dlg, DialogFlags.Modal, MessageType.Warning, ButtonsType.YesNo, "Le fichier existe déja. \nVoulez vous écraser le fichier existant ?");
 					if (msgDlg.Run () == (int)ResponseType.Yes) {
 						goodName = true;
@@ -496,6 +499,7 @@ namespace DMX2 {
 				}
 			}
 
+			this.conduiteFile = file;
 			this.CurFolder = dlg.CurrentFolder;
 			dlg.Destroy ();
 			return this.SaveFile ();
@@ -532,7 +536,7 @@ namespace DMX2 {
 			dlg.Filter.AddPattern ("*.dmx2");
 			dlg.SetCurrentFolder (this.CurFolder);
 
-			if (dlg.Run () == (int)ResponseType.Cancel || dlg.Filename == null) {
+			if (dlg.Run () != (int)ResponseType.Accept || dlg.Filename == null) {
 				dlg.Destroy ();
 				return;
 			}
@@ -561,13 +565,16 @@ namespace DMX2 {
 				// The stored hash comes from the file as read, not from re-serialising the show,
 				// so an immediate close may still prompt if Save produces different XML.
 				this.lastSaveHash = xmldoc.InnerXml.GetHashCode ();
-			} catch (Exception) {
+			} catch (Exception ex) {
 				if (Conduite.Courante != null)
 					Conduite.Courante.Dispose ();
+				MessageDialog msgDlg = new MessageDialog (this, DialogFlags.Modal, MessageType.Error, ButtonsType.Close, false, "Impossible d'ouvrir {0} :\n{1}", file.Name, ex.Message);
+				msgDlg.Run ();
+				msgDlg.Destroy ();
 				return;
 			}
 			// Sequencer panels are added only after a successful load; on failure the method
-			// returns before touching the UI.
+			// shows the error and returns before touching the panels.
 			foreach (Sequenceur s in Conduite.Courante.Sequenceurs) {
 				this.AddSeqUI (s);
 			}

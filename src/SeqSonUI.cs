@@ -259,9 +259,9 @@ namespace  DMX2 {
 			FileChooserDialog filedialog = new FileChooserDialog("Ouvrir ...", this.Parent as Gtk.Window, FileChooserAction.Open, "Annuler", ResponseType.Cancel, "Ouvrir", ResponseType.Accept);
 			filedialog.SelectMultiple = true;
 
-			// A Cancel response or an empty choice closes the dialog without changing the list.
-			// Other responses, such as closing the window, still proceed when a file name is set.
-			if(filedialog.Run()==((int)Gtk.ResponseType.Cancel) || filedialog.Filename==null) {
+			// Any response but Ouvrir (Cancel, Escape, closing the window) or an empty choice
+			// closes the dialog without changing the list.
+			if(filedialog.Run()!=((int)Gtk.ResponseType.Accept) || filedialog.Filename==null) {
 				filedialog.Destroy();
 				return;
 			}

@@ -117,8 +117,7 @@ namespace DMX2
 		
 		void RetireCircuit(Circuit c)
 		{
-			// Removing a circuit also drops it from every cue and drops its controller binding
-			// from the dictionary.
+			// Removing a circuit also drops it from every cue and unbinds its controller target.
 			foreach (Effet e in effets) {
 				e.RetireCircuit(c);
 			}
@@ -126,6 +125,8 @@ namespace DMX2
 			circuitsSeq.Remove(c);
 			valeurscourantes.Remove(c);
 			valeursinitiales.Remove(c);
+			if (targets.ContainsKey(c))
+				Conduite.Courante.EventManager.Unbind(targets[c]);
 			targets.Remove(c);
 		}
 		

@@ -35,37 +35,55 @@ namespace DMX2
     {
       listner = new HttpListener();
       listner.Prefixes.Add(string.Format("http://*:8089/"));
-      listner.Start();
+      try
+      {
+        listner.Start();
+      }
+      catch (Exception ex)
+      {
+        // Port already taken or not allowed: the program goes on without the web remote.
+        Console.WriteLine("WebServer : {0}", ex.Message);
+        return;
+      }
 
       try
       {
         HttpListenerContext ctx;
         while ((ctx = listner.GetContext()) != null)
         {
-          Console.WriteLine(ctx.Request.RawUrl);
-          string rstr = GetResponse(ctx);
-
-          if (ctx.Request.Url.LocalPath.StartsWith("/res/"))
+          // A failed request is reported and dropped; the loop goes on with the next one.
+          try
           {
-            string resname = ctx.Request.Url.LocalPath.Remove(0,5).Replace('/','.');
-            if (resources.Contains(resname))
+            Console.WriteLine(ctx.Request.RawUrl);
+            string rstr = GetResponse(ctx);
+
+            if (ctx.Request.Url.LocalPath.StartsWith("/res/"))
             {
-              using (var resource = Assembly.GetExecutingAssembly().GetManifestResourceStream(resname))
+              string resname = ctx.Request.Url.LocalPath.Remove(0,5).Replace('/','.');
+              if (resources.Contains(resname))
               {
-                byte[] buf = new byte[1024];
-                int read;
-                while ((read = resource.Read(buf,0,buf.Length))>0)
-                  ctx.Response.OutputStream.Write(buf,0,read);
+                using (var resource = Assembly.GetExecutingAssembly().GetManifestResourceStream(resname))
+                {
+                  byte[] buf = new byte[1024];
+                  int read;
+                  while ((read = resource.Read(buf,0,buf.Length))>0)
+                    ctx.Response.OutputStream.Write(buf,0,read);
+                }
               }
             }
+            else
+            {
+              byte[] bresponse = Encoding.UTF8.GetBytes(rstr);
+              ctx.Response.ContentLength64 = bresponse.Length;
+              ctx.Response.OutputStream.Write(bresponse, 0, bresponse.Length);
+            }
+            ctx.Response.OutputStream.Close();
           }
-          else
+          catch (Exception ex)
           {
-            byte[] bresponse = Encoding.UTF8.GetBytes(rstr);
-            ctx.Response.ContentLength64 = bresponse.Length;
-            ctx.Response.OutputStream.Write(bresponse, 0, bresponse.Length);
+            Console.WriteLine("WebServer : {0}", ex.Message);
+            ctx.Response.Abort();
           }
-          ctx.Response.OutputStream.Close();
         }
       }
       catch

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Xml;
 using Xunit;
 
@@ -194,6 +196,14 @@ namespace DMX2.Tests
 				Assert.Equal ("NOK", wc.DownloadString ("http://127.0.0.1:8089/?id=3&circuit=2&val=128"));
 				Assert.Equal ("NOK", wc.DownloadString ("http://127.0.0.1:8089/?id=2&univ=0&dimmer=3&val=300"));
 				Assert.Equal ("NOK", wc.DownloadString ("http://127.0.0.1:8089/?id=2&univ=x&dimmer=3&val=3"));
+				// Clients that reset the connection at once leave the server serving.
+				for (int i = 0; i < 3; i++)
+					using (Socket client = new Socket (AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)) {
+						client.Connect ("127.0.0.1", 8089);
+						client.LingerState = new LingerOption (true, 0);
+						client.Send (Encoding.ASCII.GetBytes ("GET /res/page.html HTTP/1.1\r\nHost: x\r\n\r\n"));
+					}
+				Assert.Contains ("Univers 1", wc.DownloadString ("http://127.0.0.1:8089/"));
 			} finally {
 				ws.Dispose ();
 			}
@@ -210,6 +220,7 @@ namespace DMX2.Tests
 			MainWindow win = new MainWindow ();
 			try {
 				File.WriteAllText (fichier + "~", "pas du XML");
+				Outils.Repondre (Outils.Reponse<Gtk.MessageDialog> (Gtk.ResponseType.Close));
 				win.OpenFile (new FileInfo (fichier + "~"));
 				Assert.Null (Conduite.Courante);
 				win.OpenFile (new FileInfo (fichier));
@@ -222,9 +233,74 @@ namespace DMX2.Tests
 				Assert.Equal (2, Conduite.Courante.Circuits.Count);
 				Assert.Equal (2, Conduite.Courante.Circuits [1].ID);
 			} finally {
-				win.Destroy ();
+				Outils.Ferme (win);
 				File.Delete (fichier);
 				File.Delete (fichier + "~");
+			}
+		}
+
+		[Fact]
+		public void FenetreGardeLaConduiteQuandSesDialoguesSontFermesSansReponse ()
+		{
+			Outils.InitGtk ();
+			string dossier = Path.Combine (Path.GetTempPath (), "essai-" + Guid.NewGuid ());
+			string existant = Path.Combine (dossier, "existant.dmx2");
+			Directory.CreateDirectory (dossier);
+			File.WriteAllText (existant, "garde");
+			MainWindow win = new MainWindow ();
+			win.CurFolder = dossier;
+			try {
+				conduite.NouveauCircuit ();
+				Outils.Repondre (Outils.Reponse<Gtk.Dialog> (Gtk.ResponseType.DeleteEvent));
+				Outils.Active (win, "OnCloseActionActivated");
+				Assert.Same (conduite, Conduite.Courante);
+				Outils.Repondre (Outils.Reponse<Gtk.FileChooserDialog> (Gtk.ResponseType.DeleteEvent));
+				Outils.Active (win, "OnSaveAsActionActivated");
+				// An existing name declined, then Save As cancelled: Save asks for a name again.
+				Outils.Repondre (d => {
+					((Gtk.FileChooserDialog)d).CurrentName = "existant.dmx2";
+					d.Respond (Gtk.ResponseType.Accept);
+					return true;
+				}, Outils.Reponse<Gtk.MessageDialog> (Gtk.ResponseType.No), Outils.Reponse<Gtk.FileChooserDialog> (Gtk.ResponseType.Cancel),
+					Outils.Reponse<Gtk.FileChooserDialog> (Gtk.ResponseType.Cancel));
+				Outils.Active (win, "OnSaveAsActionActivated");
+				Outils.Active (win, "OnSaveActionActivated");
+				Assert.Equal ("garde", File.ReadAllText (existant));
+				Assert.Empty (Directory.GetFiles (dossier, "*.bak"));
+			} finally {
+				Outils.Ferme (win);
+				Directory.Delete (dossier, true);
+			}
+		}
+
+		[Fact]
+		public void DialogueUniversSansUniversPuisAllumageForceAuChangementDUnivers ()
+		{
+			Outils.InitGtk ();
+			Exception erreur = null;
+			GLib.UnhandledExceptionHandler h = a => erreur = (Exception)a.ExceptionObject;
+			GLib.ExceptionManager.UnhandledException += h;
+			try {
+				conduite.NouveauCircuit ();
+				UniversDMX u1 = conduite.Patches [0], u2 = new UniversDMX ();
+				conduite.Patches.Clear ();
+				EditionUnivers dlg = new EditionUnivers (null);
+				dlg.ShowAll ();
+				DriverTests.Trouve<Gtk.SpinButton> (dlg, "spinDimmer").Value = 2;
+				DriverTests.Trouve<Gtk.Button> (dlg, "btPatchDroit").Click ();
+				dlg.Destroy ();
+				Assert.Null (erreur);
+
+				conduite.Patches.Add (u1);
+				conduite.Patches.Add (u2);
+				dlg = new EditionUnivers (null);
+				DriverTests.Trouve<Gtk.ToggleButton> (dlg, "btAllume").Active = true;
+				Assert.Equal (0, u1.AllumageForce);
+				DriverTests.Trouve<Gtk.ComboBox> (dlg, "cbUnivers").Active = 1;
+				Assert.Equal (-1, u1.AllumageForce);
+				dlg.Destroy ();
+			} finally {
+				GLib.ExceptionManager.UnhandledException -= h;
 			}
 		}
 	}

@@ -121,6 +121,9 @@ namespace DMX2.Tests
 			File.WriteAllText (sortie, "");
 			conduite.Midi.RefreshFeedback (Stub);
 			Assert.Equal ("cc 1 7 127\n", File.ReadAllText (sortie));
+			// A circuit taken out of the sequencer no longer answers its controller.
+			s.ChangeCircuits (new List<Circuit> ());
+			conduite.EventManager.EventCallBack (new EventData { id = "MIDI-P1-C1-CC7", value = 10 });
 		}
 
 		[Fact]
