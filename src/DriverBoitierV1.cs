@@ -13,7 +13,7 @@ namespace DMX2
 	public class DriverBoitierV1 : DriverBoitierSerie
 	{
 		// Set before the base constructor starts the loop.
-		public UniversDMX patch = Conduite.Courante.Patches[0];
+		public UniversDMX patch = Conduite.Courante.Patches.Count > 0 ? Conduite.Courante.Patches[0] : null;
 
 		public DriverBoitierV1(string serialport, string id) : base (serialport, id, 256, "DriverV1")
 		{

@@ -13,8 +13,8 @@ namespace DMX2
 	public class DriverBoitierV2 : DriverBoitierSerie
 	{
 		// Set before the base constructor starts the loop.
-		public UniversDMX patch1 = Conduite.Courante.Patches[0];
-		public UniversDMX patch2 = Conduite.Courante.Patches[0];
+		public UniversDMX patch1 = Conduite.Courante.Patches.Count > 0 ? Conduite.Courante.Patches[0] : null;
+		public UniversDMX patch2 = Conduite.Courante.Patches.Count > 0 ? Conduite.Courante.Patches[0] : null;
 
 		public DriverBoitierV2(string serialport, string id) : base (serialport, id, 1024, "DriverV2")
 		{

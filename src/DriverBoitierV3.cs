@@ -191,7 +191,7 @@ namespace DMX2
 		
 		public DriverBoitierV3(string serialport, string id) : base (id)
 		{
-			patch1 = Conduite.Courante.Patches[0];
+			patch1 = Conduite.Courante.Patches.Count > 0 ? Conduite.Courante.Patches[0] : null;
 			portname=serialport;
 			
 			// The header is written once here. CalculUnivers fills only from offset 2 onward.

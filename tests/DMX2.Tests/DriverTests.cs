@@ -251,5 +251,17 @@ namespace DMX2.Tests
 			Assert.Equal (new object[] { u2, 99, 64, true, conduite.Patches [0], u2 },
 				new object[] { v3.patch1, v3.Break, v3.NbCircuits, v3.Sync, v2.patch1, v2.patch2 });
 		}
+
+		[Fact]
+		public void BoitiersEtPanneauxDUneConduiteSansUnivers ()
+		{
+			Outils.InitGtk ();
+			Conduite conduite = new Conduite ();
+			conduite.Patches.Clear ();
+			foreach (DriverDMX d in new DriverDMX[] { new DriverBoitierV1 ("/dev/null", "b1"), new DriverBoitierV2 ("/dev/null", "b2"), new DriverBoitierV3 ("/dev/null", "b3") }) {
+				conduite.DriversAdd (d);
+				d.GetUI ();
+			}
+		}
 	}
 }
