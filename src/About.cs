@@ -31,22 +31,22 @@ namespace DMX2
 			this.Name = "DMX2.About";
 			this.WindowPosition = Gtk.WindowPosition.CenterOnParent;
 			this.Modal = true;
-			Gtk.VBox w1 = this.VBox;
-			w1.Name = "dialog1_VBox";
-			w1.BorderWidth = ((uint)(2u));
+			Gtk.VBox dialogVBox = this.VBox;
+			dialogVBox.Name = "dialog1_VBox";
+			dialogVBox.BorderWidth = ((uint)(2u));
 			this.label1 = new Gtk.Label();
 			this.label1.Name = "label1";
 			this.label1.LabelProp = "Loupiottes\n\nLogiciel  de contrôle DMX 512\n\nCopyright (C) Alain Dupuis\t\t2012-2014\nCopyright (C) Bernard Martin\t\t2012-2014\nhttp://www.projet-lumiere.example\nLicence : GPL V2";
-			w1.Add(this.label1);
-			Gtk.Box.BoxChild w2 = ((Gtk.Box.BoxChild)(w1[this.label1]));
-			w2.Position = 0;
-			w2.Expand = false;
-			w2.Fill = false;
-			Gtk.HButtonBox w3 = this.ActionArea;
-			w3.Name = "dialog1_ActionArea";
-			w3.Spacing = 10;
-			w3.BorderWidth = ((uint)(5u));
-			w3.LayoutStyle = Gtk.ButtonBoxStyle.End;
+			dialogVBox.Add(this.label1);
+			Gtk.Box.BoxChild label1Child = ((Gtk.Box.BoxChild)(dialogVBox[this.label1]));
+			label1Child.Position = 0;
+			label1Child.Expand = false;
+			label1Child.Fill = false;
+			Gtk.HButtonBox actionArea = this.ActionArea;
+			actionArea.Name = "dialog1_ActionArea";
+			actionArea.Spacing = 10;
+			actionArea.BorderWidth = ((uint)(5u));
+			actionArea.LayoutStyle = Gtk.ButtonBoxStyle.End;
 			this.buttonOk = new Gtk.Button();
 			this.buttonOk.CanDefault = true;
 			this.buttonOk.CanFocus = true;
@@ -57,9 +57,9 @@ namespace DMX2
 			// Response id -7 is GTK's Close response, so the button also acts as the dialog's
 			// close action.
 			this.AddActionWidget(this.buttonOk, -7);
-			Gtk.ButtonBox.ButtonBoxChild w4 = ((Gtk.ButtonBox.ButtonBoxChild)(w3[this.buttonOk]));
-			w4.Expand = false;
-			w4.Fill = false;
+			Gtk.ButtonBox.ButtonBoxChild buttonOkChild = ((Gtk.ButtonBox.ButtonBoxChild)(actionArea[this.buttonOk]));
+			buttonOkChild.Expand = false;
+			buttonOkChild.Fill = false;
 			if ((this.Child != null))
 			{
 				// Children are shown here, while the dialog itself is shown only at the end of

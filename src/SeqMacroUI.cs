@@ -76,10 +76,10 @@ namespace DMX2
 		{	
 			Menu popup = new Menu();
 		
-			MenuItem i2 = new MenuItem ("Renommer le Sequenceur");
-			i2.ButtonPressEvent += OnRenameItemButtonPressed;
+			MenuItem menuItem = new MenuItem ("Renommer le Sequenceur");
+			menuItem.ButtonPressEvent += OnRenameItemButtonPressed;
 	
-			popup.Add (i2);
+			popup.Add (menuItem);
 			popup.ShowAll ();
 			popup.Popup();
 		}
@@ -340,18 +340,18 @@ namespace DMX2
 		{	
 			Menu popup = new Menu();
 
-			MenuItem i2 = new MenuItem ("Effet Suivant");
-			popup.Add (i2);
+			MenuItem menuItem = new MenuItem ("Effet Suivant");
+			popup.Add (menuItem);
 			
-			i2.Submenu=Conduite.Courante.EventManager.GetMenu(null,
+			menuItem.Submenu=Conduite.Courante.EventManager.GetMenu(null,
 				delegate(object o,string eventId){
 					sequenceur.BindEffetSuivantEvent(eventId);
 				});
 
-			i2 = new MenuItem ("Effet Precedent");
-			popup.Add (i2);
+			menuItem = new MenuItem ("Effet Precedent");
+			popup.Add (menuItem);
 			
-			i2.Submenu=Conduite.Courante.EventManager.GetMenu(null,
+			menuItem.Submenu=Conduite.Courante.EventManager.GetMenu(null,
 				delegate(object o,string eventId){
 					sequenceur.BindEffetPrecedentEvent(eventId);
 				});

@@ -149,9 +149,9 @@ namespace  DMX2 {
 		private void RenamePopup(object sender, ContextMenuEventArgs e) {
 			Gtk.Menu RenamePop = new Gtk.Menu();
 			
-			Gtk.MenuItem menuitem7 = new Gtk.MenuItem("Renommer le Sequenceur");
-			menuitem7.ButtonPressEvent+=OnRenameItemButtonPressed;
-			RenamePop.Add(menuitem7);
+			Gtk.MenuItem menuItem = new Gtk.MenuItem("Renommer le Sequenceur");
+			menuItem.ButtonPressEvent+=OnRenameItemButtonPressed;
+			RenamePop.Add(menuItem);
 			
 			RenamePop.ShowAll();
 			
