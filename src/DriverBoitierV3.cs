@@ -723,10 +723,10 @@ namespace DMX2
 			
 			if(el.HasAttribute("univers1"))
 			{
-				string patch1 = el.GetAttribute("univers1");
+				string nom = el.GetAttribute("univers1");
 				foreach(UniversDMX p in conduite.Patches)
 				{
-					if(p.Nom == patch1)
+					if(p.Nom == nom)
 					{
 						driver.patch1 = p;
 						break;

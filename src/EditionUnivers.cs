@@ -408,8 +408,8 @@ namespace DMX2
 		protected void OnBtResetClicked (object sender, EventArgs e)
 		{
 			if (universEdite == null) return;
-			int nbcircuits = 512;
-			for (int i=0;i<nbcircuits;i++)
+			int nbdimmers = 512;
+			for (int i=0;i<nbdimmers;i++)
 			{
 				universEdite.Dimmers[i].circuitAssocié = null;
 				universEdite.Dimmers[i].fonctionTransfert = UniversDMX.FTransfer.lineaire;

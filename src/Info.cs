@@ -5,20 +5,20 @@ namespace DMX2
     public static class Info
     {
 
-        static DateTime last = DateTime.MinValue;
+        static DateTime expiration = DateTime.MinValue;
         static string lastinfo = string.Empty;
 
         public static void Publish(string info)
         {
             // The message stays visible until five seconds after the latest call; a new call
             // replaces the text and restarts the timer.
-            last = DateTime.Now.AddSeconds(5);
+            expiration = DateTime.Now.AddSeconds(5);
             lastinfo = info;
         }
 
         public static string GetInfo()
         {
-            if (DateTime.Now < last)
+            if (DateTime.Now < expiration)
             {
                 return lastinfo;
             }

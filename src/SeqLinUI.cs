@@ -283,10 +283,10 @@ namespace DMX2
 		protected void OnCircuitsActionActivated (object sender, System.EventArgs e)
 		{
 			Gtk.Window parent = this.GetAncestor(Gtk.Window.GType) as Gtk.Window;
-			SelSeqCircuits c = new SelSeqCircuits (sequenceur.Circuits, parent);
-			if (c.Run() == (int)ResponseType.Ok)
-				sequenceur.ChangeCircuits(c.GetResultList());
-			c.Destroy();
+			SelSeqCircuits dlg = new SelSeqCircuits (sequenceur.Circuits, parent);
+			if (dlg.Run() == (int)ResponseType.Ok)
+				sequenceur.ChangeCircuits(dlg.GetResultList());
+			dlg.Destroy();
 			// A rebuild is requested whether or not the dialog was confirmed. It runs on the next
 			// Update.
 			fullUpdFlag = true;

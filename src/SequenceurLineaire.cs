@@ -788,15 +788,15 @@ namespace DMX2
 			}
 			
 			Dictionary<Circuit, int> _valeurs;
-			public int this[Circuit index]
+			public int this[Circuit circuit]
 			{
 				get {
 					// Reading a circuit missing from the cue adds it with value 0. Circuits added
 					// after the cue was recorded therefore fade to 0.
-					if (!_valeurs.ContainsKey(index)) {
-						_valeurs.Add(index,0);
+					if (!_valeurs.ContainsKey(circuit)) {
+						_valeurs.Add(circuit,0);
 					}
-					return _valeurs[index];
+					return _valeurs[circuit];
 				}
 			}
 			public Dictionary<Circuit, int> Valeurs

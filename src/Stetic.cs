@@ -67,9 +67,9 @@ namespace Stetic
 			Gdk.Pixbuf res = widget.RenderIcon (name, size, null);
 			if (res != null)
 				return res;
-			int sz, sy;
-			Gtk.Icon.SizeLookup (size, out sz, out sy);
-			return Blank (sz);
+			int width, height;
+			Gtk.Icon.SizeLookup (size, out width, out height);
+			return Blank (width);
 		}
 
 		internal static Gdk.Pixbuf Blank (int size)

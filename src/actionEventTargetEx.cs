@@ -27,14 +27,14 @@ namespace DMX2
         /// </summary>
         bool IEventTarget.FireEvent(EventData data)
         {
-            int a = getdata.Invoke();
+            int current = getdata.Invoke();
             // If both the previous and the new value sit more than 5 below the current value, the
             // action is skipped. With a current value of 100, moving from 80 to 90 does nothing.
-            if ((data.prev_value < (a - 5)) && (data.value < (a - 5)))
+            if ((data.prev_value < (current - 5)) && (data.value < (current - 5)))
             {
                 return true;
             }
-            else if ((data.prev_value >(a + 5)) && (data.value >(a + 5)))
+            else if ((data.prev_value >(current + 5)) && (data.value >(current + 5)))
             {
                 return true;
             }
