@@ -33,7 +33,7 @@ namespace DMX2
 			this.Modal = true;
 			Gtk.VBox dialogVBox = this.VBox;
 			dialogVBox.Name = "dialog1_VBox";
-			dialogVBox.BorderWidth = ((uint)(2u));
+			dialogVBox.BorderWidth = 2;
 			this.label1 = new Gtk.Label();
 			this.label1.Name = "label1";
 			this.label1.LabelProp = "Loupiottes\n\nLogiciel  de contrôle DMX 512\n\nCopyright (C) Alain Dupuis\t\t2012-2014\nCopyright (C) Bernard Martin\t\t2012-2014\nhttp://www.projet-lumiere.example\nLicence : GPL V2";
@@ -45,7 +45,7 @@ namespace DMX2
 			Gtk.HButtonBox actionArea = this.ActionArea;
 			actionArea.Name = "dialog1_ActionArea";
 			actionArea.Spacing = 10;
-			actionArea.BorderWidth = ((uint)(5u));
+			actionArea.BorderWidth = 5;
 			actionArea.LayoutStyle = Gtk.ButtonBoxStyle.End;
 			this.buttonOk = new Gtk.Button();
 			this.buttonOk.CanDefault = true;

@@ -696,7 +696,7 @@ namespace DMX2
 		{
 			XmlElement element = parent.OwnerDocument.CreateElement("DriverBoitierV3");
 			parent.AppendChild(element);
-			element.SetAttribute("portname", ((object)portname).ToString());
+			element.SetAttribute("portname", portname);
 			element.SetAttribute("id", ID);
 			if(patch1 != null)
 				element.SetAttribute("univers1", patch1.Nom);

@@ -742,7 +742,7 @@ namespace DMX2 {
 				// circuitKey, as built above.
 				progressbar = (ProgressBar)w;
 				// Circuit values run 0–255, so 255 fills the bar and 128 gives about 0.5.
-				progressbar.Fraction = (double)(progressbar.Data [circuitKey] as Circuit).ValeurCourante / 255d;
+				progressbar.Fraction = (progressbar.Data [circuitKey] as Circuit).ValeurCourante / 255d;
 			}
 		}
 

@@ -482,8 +482,7 @@ namespace DMX2
 			TreePath[] p=effetsListe.Selection.GetSelectedRows();
 			if (p.Length==0)
 				return -1;
-			int[] line = effetsListe.Selection.GetSelectedRows()[0].Indices;
-			return line[0];
+			return effetsListe.Selection.GetSelectedRows()[0].Indices[0];
 		}
 
 		protected void OnGoForwardActionActivated (object sender, System.EventArgs e)

@@ -69,7 +69,7 @@ namespace  DMX2 {
 			buildListFiles ();
 		    // A right-click on the frame opens the rename menu. The helper is not stored, so the
 		    // frame's handler is what keeps it reachable.
-		    new ContextMenuHelper((Widget) this.frame1, new EventHandler<ContextMenuEventArgs>(this.RenamePopup));
+		    new ContextMenuHelper(this.frame1, new EventHandler<ContextMenuEventArgs>(this.RenamePopup));
 					
 		}
 		/// <summary>
@@ -246,9 +246,7 @@ namespace  DMX2 {
 			/*if no file is selected */
 			if(selp.Length==0) return -1;
 
-			int sel = listFiles.Selection.GetSelectedRows()[0].Indices[0];
-			
-			return sel;
+			return listFiles.Selection.GetSelectedRows()[0].Indices[0];
 		}
 			
 		

@@ -145,8 +145,7 @@ namespace DMX2
           {
             patches += string.Format("<option value=\"{0}\">{1}</option>",pid++,p.Nom);
           }
-          string response = page.Replace("<UNIVLIST>",patches);
-          return response;
+          return page.Replace("<UNIVLIST>",patches);
       }
     }
 
