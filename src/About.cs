@@ -54,9 +54,8 @@ namespace DMX2
 			this.buttonOk.UseStock = true;
 			this.buttonOk.UseUnderline = true;
 			this.buttonOk.Label = "gtk-close";
-			// Response id -7 is GTK's Close response, so the button also acts as the dialog's
-			// close action.
-			this.AddActionWidget(this.buttonOk, -7);
+			// The Close response: the button also acts as the dialog's close action.
+			this.AddActionWidget(this.buttonOk, Gtk.ResponseType.Close);
 			Gtk.ButtonBox.ButtonBoxChild buttonOkChild = ((Gtk.ButtonBox.ButtonBoxChild)(actionArea[this.buttonOk]));
 			buttonOkChild.Expand = false;
 			buttonOkChild.Fill = false;

@@ -116,9 +116,8 @@ namespace DMX2
 				
 				foreach (AlsaSeqLib.Port port in client.Ports)
 				{		
-					// Bit 1 of the port capabilities marks a port that can be read, meaning it can
-					// send events to us.
-					if ((port.Caps & 1) == 1) //lisible
+					// A port that can be read can send events to us.
+					if ((port.Caps & AlsaSeqLib.SND_SEQ_PORT_CAP_READ) != 0) //lisible
 					{
 						string alsaName = client.Name + ":" + port.Name;
 						// Known devices are left out, so a name never appears in both lists.

@@ -93,7 +93,7 @@ namespace DMX2.Tests
 		[Fact]
 		public void StubControllerIsListedAndConnects ()
 		{
-			Assert.Contains (AlsaSeqLib.EnumClients (), c => c.Name == "Stub Controller" && c.Ports.Any (p => (p.Caps & 1) == 1));
+			Assert.Contains (AlsaSeqLib.EnumClients (), c => c.Name == "Stub Controller" && c.Ports.Any (p => (p.Caps & AlsaSeqLib.SND_SEQ_PORT_CAP_READ) != 0));
 			Assert.True (Outils.Attendre (() => conduite.Midi.GuiRefreshFlag));
 			Assert.False (conduite.Midi.IsKnownDevice (Stub));
 			conduite.Midi.ConnectDevice (Stub);
